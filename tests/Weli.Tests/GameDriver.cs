@@ -55,7 +55,7 @@ namespace Weli.Tests
             new Thread(() => { Game = new HookedWeli(); Game.Run(); }) { IsBackground = true }.Start();
             Assert.True(WaitFor(() => Game != null, 30000));
             Game.Do(() => { });
-            X($"search --sync --onlyvisible --pid {Environment.ProcessId} --name .");
+            X($"search --sync --onlyvisible --pid {Environment.ProcessId} --name . windowfocus --sync");
         }
 
         public void Dispose() => Game.Do(Game.Exit);
@@ -119,10 +119,13 @@ namespace Weli.Tests
             }), "the game did not see the click");
         }
 
+        // the same for a key on the players screen, whose last pressed keys the game keeps
         public void Key(string key)
         {
-            Game.Do(() => { });
-            X($"search --onlyvisible --pid {Environment.ProcessId} --name . windowfocus --sync keydown {key} sleep 0.12 keyup {key} sleep 0.08");
+            X($"search --onlyvisible --pid {Environment.ProcessId} --name . windowfocus --sync keydown {key}");
+            bool seen = WaitFor(() => Get<Keys[]>("lastPressedKeys").Length > 0, 3000);
+            X($"keyup {key}");
+            Assert.True(seen && WaitFor(() => Status != "Players" || Get<Keys[]>("lastPressedKeys").Length == 0), "the game did not see the key");
         }
 
         public void ToStart()

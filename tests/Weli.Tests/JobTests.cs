@@ -15,8 +15,9 @@ namespace Weli.Tests
 
         public JobTests(GameDriver driver) => g = driver;
 
-        // the built program on an X display of its own: its window opens, and it ends with exit code 0
-        private static void RunProgram(Action<string, string> act)
+        // the built program on an X display of its own: its 1500x1000 window opens, and the input that
+        // `input` gives for that window, sent again until the program ends, ends it with exit code 0
+        private static void RunProgram(Func<string, string, string> input)
         {
             using var xvfb = Process.Start(new ProcessStartInfo("Xvfb", "-displayfd 1 -screen 0 1920x1080x24") { RedirectStandardOutput = true });
             string display = ":" + xvfb.StandardOutput.ReadLine();
@@ -26,8 +27,13 @@ namespace Weli.Tests
             try
             {
                 string window = GameDriver.X("search --sync --onlyvisible --name ^Weli$", display).Trim();
-                act(display, window);
-                Assert.True(weli.WaitForExit(15000), "the program did not end");
+                Assert.Contains("Geometry: 1500x1000", GameDriver.X($"getwindowgeometry {window}", display));
+                string args = input(display, window);
+                Assert.True(GameDriver.WaitFor(() =>
+                {
+                    GameDriver.X(args, display);
+                    return weli.WaitForExit(1000);
+                }, 15000), "the program did not end");
                 Assert.Equal(0, weli.ExitCode);
             }
             finally
@@ -41,11 +47,7 @@ namespace Weli.Tests
         [Fact]
         public void Job01_Start_OpensTheWindow_AndEscapeCloses()
         {
-            RunProgram((display, window) =>
-            {
-                Assert.Contains("Geometry: 1500x1000", GameDriver.X($"getwindowgeometry {window}", display));
-                GameDriver.X($"windowfocus --sync {window} keydown Escape sleep 0.15 keyup Escape", display);
-            });
+            RunProgram((display, window) => $"windowfocus --sync {window} keydown Escape sleep 0.15 keyup Escape");
         }
 
         [Fact]
@@ -209,10 +211,10 @@ namespace Weli.Tests
             var exit = g.Area("click_startScreen_exit");
             RunProgram((display, window) =>
             {
-                string position = GameDriver.X($"getwindowgeometry --shell {window}", display);
-                int x = int.Parse(position.Split('\n').First(l => l.StartsWith("X=")).Substring(2));
-                int y = int.Parse(position.Split('\n').First(l => l.StartsWith("Y=")).Substring(2));
-                GameDriver.X($"mousemove --sync {x + exit.Center.X} {y + exit.Center.Y} sleep 0.05 mousedown 1 sleep 0.15 mouseup 1", display);
+                var position = GameDriver.X($"getwindowgeometry --shell {window}", display).Split('\n');
+                int x = int.Parse(position.First(l => l.StartsWith("X=")).Substring(2));
+                int y = int.Parse(position.First(l => l.StartsWith("Y=")).Substring(2));
+                return $"mousemove {x + exit.Center.X} {y + exit.Center.Y} sleep 0.05 mousedown 1 sleep 0.15 mouseup 1";
             });
         }
 
