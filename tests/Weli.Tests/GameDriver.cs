@@ -162,13 +162,19 @@ namespace Weli.Tests
             Click("click_tricks", button);
         }
 
-        // deal, cut, the first player says 1 and the others pass: he chooses trump
-        public int ToTrump()
+        // the cutter looks at the bottom cards and ends his turn
+        public void Cut()
         {
-            Deal();
             TurnStart();
             Click("click_turn_end");
             Assert.True(WaitFor(() => Phase == "SayTricks"));
+        }
+
+        // deal, cut, the first player says 1 and the others pass: he chooses the trump
+        internal int ToTrump(Card.Types trump)
+        {
+            Deal();
+            Cut();
             int chooser = Get<int>("turn");
             Say(0);
             Assert.True(WaitFor(() => Get<int>("turn") != chooser));
@@ -176,6 +182,9 @@ namespace Weli.Tests
             Assert.True(WaitFor(() => !Get<bool>("activeTurn")));
             Say(5);
             Assert.True(WaitFor(() => Phase == "SayTrump" && Get<int>("turn") == chooser));
+            TurnStart();
+            Click("click_trumps", (int)trump);
+            Assert.True(WaitFor(() => Phase == "PlayCards"));
             return chooser;
         }
     }

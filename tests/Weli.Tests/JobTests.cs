@@ -1,6 +1,7 @@
 using Microsoft.Xna.Framework.Media;
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using Xunit;
@@ -104,10 +105,9 @@ namespace Weli.Tests
             Assert.Equal(1, g.Players.Count(p => p.IsDealer));
             Assert.Equal((dealer + 2) % 3, g.Get<int>("turn"));
             g.TurnStart();
-            Assert.NotEmpty(g.Get<System.Collections.Generic.List<Card>>("bottomCards"));
-            g.Click("click_turn_end");
-            Assert.True(GameDriver.WaitFor(() => g.Phase == "SayTricks"));
-            Assert.Equal(36 - 15, g.Get<System.Collections.Generic.List<Card>>("stack").Count);
+            Assert.NotEmpty(g.Get<List<Card>>("bottomCards"));
+            g.Cut();
+            Assert.Equal(36 - 15, g.Get<List<Card>>("stack").Count);
             Assert.Equal((dealer + 1) % 3, g.Get<int>("turn"));
         }
 
@@ -115,9 +115,7 @@ namespace Weli.Tests
         public void Job06_SayTricks()
         {
             g.Deal();
-            g.TurnStart();
-            g.Click("click_turn_end");
-            Assert.True(GameDriver.WaitFor(() => g.Phase == "SayTricks"));
+            g.Cut();
             int first = g.Get<int>("turn"), second = (first + 1) % 3, dealer = (first + 2) % 3;
             g.Say(1);
             Assert.True(GameDriver.WaitFor(() => g.Get<int>("turn") == second));
@@ -137,10 +135,7 @@ namespace Weli.Tests
         [Fact]
         public void Job07_ChooseTrump_HerzDoubles()
         {
-            g.ToTrump();
-            g.TurnStart();
-            g.Click("click_trumps", (int)Card.Types.Herz);
-            Assert.True(GameDriver.WaitFor(() => g.Phase == "PlayCards"));
+            g.ToTrump(Card.Types.Herz);
             Assert.Equal(Card.Types.Herz, g.Get<Card.Types>("trumpColor"));
             Assert.Equal(2, g.Get<int>("points_multiplicator"));
         }
@@ -148,14 +143,12 @@ namespace Weli.Tests
         [Fact]
         public void Job08_PlayACard()
         {
-            int chooser = g.ToTrump();
-            g.TurnStart();
-            g.Click("click_trumps", (int)Card.Types.Laub);
+            int chooser = g.ToTrump(Card.Types.Laub);
             Assert.True(GameDriver.WaitFor(() => g.Get<int>("playableCards") == 5));
             Card card = g.Players[chooser].Hand[0];
             g.Click("click_cards", 0);
             Assert.True(GameDriver.WaitFor(() => g.Get<int>("turn") != chooser));
-            Assert.Equal(new[] { card }, g.Get<System.Collections.Generic.List<Card>>("playedCards"));
+            Assert.Equal(new[] { card }, g.Get<List<Card>>("playedCards"));
             Assert.Equal(4, g.Players[chooser].Hand.Count);
             Assert.DoesNotContain(card, g.Players[chooser].Hand);
         }
@@ -163,9 +156,7 @@ namespace Weli.Tests
         [Fact]
         public void Job09_PlayARound_ScoredAndDealtAgain()
         {
-            g.ToTrump();
-            g.TurnStart();
-            g.Click("click_trumps", (int)Card.Types.Laub);
+            g.ToTrump(Card.Types.Laub);
             int dealer = g.Get<int>("dealerPosition");
             (int Said, int Made, int Points)[] scored = null;
             g.Game.EachFrame = () =>
