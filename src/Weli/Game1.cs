@@ -527,13 +527,13 @@ namespace Weli
                 {
                     MediaPlayer.Play(button_sound);
                     Thread.Sleep(SLEEP);
-                    ruleScreen = (RuleScreen)(ruleScreen + 1);
+                    ruleScreen++;
                 }
                 else if (!ruleScreen.Equals(RuleScreen.One) && click_ruleScreen_back.Contains(mousePoint))
                 {
                     MediaPlayer.Play(button_sound);
                     Thread.Sleep(SLEEP);
-                    ruleScreen = (RuleScreen)(ruleScreen - 1);
+                    ruleScreen--;
                 }
             }
             if (!ruleScreen.Equals(Enum.GetValues(typeof(RuleScreen)).Cast<RuleScreen>().Max()) && click_ruleScreen_next.Contains(mousePoint)
@@ -871,7 +871,7 @@ namespace Weli
                         MediaPlayer.Play(button_sound);
                         Thread.Sleep(SLEEP);
 
-                        trumpColor = ((Card.Types)i);
+                        trumpColor = (Card.Types)i;
                         if (trumpColor.Equals(Card.Types.Herz))
                         {
                             points_multiplicator *= 2;
@@ -1549,7 +1549,7 @@ namespace Weli
                             _spriteBatch.Draw(cardsPlay_header, new Vector2(background.Width - logo.Width - CORNER, logo.Height + 36 + cardsPlay_colorMandatory[MAX_TRICKS - 5].Height + cardsPlay_trickMandatory[MAX_TRICKS - 5].Height), Color.White);
                             for (int i = 0; i < playableCards; i++)
                             {
-                                _spriteBatch.Draw(cards_buttons, new Vector2(click_cards[i].X, click_cards[i].Y), new Rectangle(new Point((int)(players[turn].Hand[i].Value) * cards_buttons.Width / values, (int)(players[turn].Hand[i].Type) * cards_buttons.Height / types), new Point(cards_buttons.Width / values, cards_buttons.Height / types)), Color.White);
+                                _spriteBatch.Draw(cards_buttons, new Vector2(click_cards[i].X, click_cards[i].Y), new Rectangle(new Point((int)players[turn].Hand[i].Value * cards_buttons.Width / values, (int)players[turn].Hand[i].Type * cards_buttons.Height / types), new Point(cards_buttons.Width / values, cards_buttons.Height / types)), Color.White);
                             }
                         }
                         for (int i = 0; i < playedCards.Count; i++)
@@ -1635,7 +1635,7 @@ namespace Weli
             int unters = 0;
             foreach (Card card in Hand)
             {
-                if ((int)(card.Value) > (int)(Card.Values.Unter))
+                if (card.Value > Card.Values.Unter)
                     return false;
                 if (card.Value.Equals(Card.Values.Unter))
                     unters++;
