@@ -1532,21 +1532,21 @@ namespace Weli
                         {
                             if (colorMandatory)
                             {
-                                _spriteBatch.Draw(cardsPlay_colorMandatory[MAX_TRICKS - 5], new Vector2(background.Width - logo.Width - CORNER, logo.Height + 24), Color.White);
+                                _spriteBatch.Draw(cardsPlay_colorMandatory[0], new Vector2(background.Width - logo.Width - CORNER, logo.Height + 24), Color.White);
                             }
                             else
                             {
-                                _spriteBatch.Draw(cardsPlay_colorMandatory[MAX_TRICKS - 4], new Vector2(background.Width - logo.Width - CORNER, logo.Height + 24), Color.White);
+                                _spriteBatch.Draw(cardsPlay_colorMandatory[1], new Vector2(background.Width - logo.Width - CORNER, logo.Height + 24), Color.White);
                             }
                             if (trickMandatory)
                             {
-                                _spriteBatch.Draw(cardsPlay_trickMandatory[MAX_TRICKS - 5], new Vector2(background.Width - logo.Width - CORNER, logo.Height + 24 + cardsPlay_colorMandatory[MAX_TRICKS - 5].Height), Color.White);
+                                _spriteBatch.Draw(cardsPlay_trickMandatory[0], new Vector2(background.Width - logo.Width - CORNER, logo.Height + 24 + cardsPlay_colorMandatory[0].Height), Color.White);
                             }
                             else
                             {
-                                _spriteBatch.Draw(cardsPlay_trickMandatory[MAX_TRICKS - 4 ], new Vector2(background.Width - logo.Width - CORNER, logo.Height + 24 + cardsPlay_colorMandatory[MAX_TRICKS - 5].Height), Color.White);
+                                _spriteBatch.Draw(cardsPlay_trickMandatory[1], new Vector2(background.Width - logo.Width - CORNER, logo.Height + 24 + cardsPlay_colorMandatory[0].Height), Color.White);
                             }
-                            _spriteBatch.Draw(cardsPlay_header, new Vector2(background.Width - logo.Width - CORNER, logo.Height + 36 + cardsPlay_colorMandatory[MAX_TRICKS - 5].Height + cardsPlay_trickMandatory[MAX_TRICKS - 5].Height), Color.White);
+                            _spriteBatch.Draw(cardsPlay_header, new Vector2(background.Width - logo.Width - CORNER, logo.Height + 36 + cardsPlay_colorMandatory[0].Height + cardsPlay_trickMandatory[0].Height), Color.White);
                             for (int i = 0; i < playableCards; i++)
                             {
                                 _spriteBatch.Draw(cards_buttons, new Vector2(click_cards[i].X, click_cards[i].Y), new Rectangle(new Point((int)players[turn].Hand[i].Value * cards_buttons.Width / values, (int)players[turn].Hand[i].Type * cards_buttons.Height / types), new Point(cards_buttons.Width / values, cards_buttons.Height / types)), Color.White);
