@@ -354,9 +354,9 @@ namespace Weli
                             logo.Height + 72 + click_turn_start.Height + tricks_header.Height),
                     new Point(tricks_active[i].Width, tricks_active[i].Height));
             }
-            for (int i = 0; i < MAX_TRICKS - 3; i++)
+            for (int i = 0; i < 2; i++)
             {
-                for (int j = 0; j < MAX_TRICKS - 3; j++)
+                for (int j = 0; j < 2; j++)
                 {
                     click_tricks[MAX_TRICKS + j + i * 2] = new Rectangle(new Point(
                         background.Width - logo.Width - CORNER + (tricks_active[MAX_TRICKS - 1 + j + i * 2].Width + TRICKS_OFFSET) * j,
