@@ -210,7 +210,7 @@ namespace Weli
         {
             button_sound = Content.Load<Song>("button_sound");
             shuffle_sound = Content.Load<Song>("shuffle_sound");
-            font_players_input = Content. Load<SpriteFont>("font_players_input");
+            font_players_input = Content.Load<SpriteFont>("font_players_input");
             font_game_stats = Content.Load<SpriteFont>("font_game_stats");
             background = Content.Load<Texture2D>("background");
             background_transparent = Content.Load<Texture2D>("background_transparent");
@@ -1388,8 +1388,7 @@ namespace Weli
         {
             if (!gamePhase.Equals(GamePhase.Initialise))
             {
-                string cardCount;
-                cardCount = "";
+                string cardCount = "";
                 if (tray.Count < MAXIMUM_NUMBERS)
                 {
                     cardCount = "0";
