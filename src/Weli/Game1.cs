@@ -87,7 +87,7 @@ namespace Weli
         private const int MAXIMUM_NUMBERS = 10;
         private Keys[] lastPressedKeys;
         private string[] playerNames;
-        private int playerName;
+        private int focusedPlayerInput;
 
         GraphicsDeviceManager _graphics;
         SpriteBatch _spriteBatch;
@@ -511,7 +511,7 @@ namespace Weli
             {
                 playerNames[i] = "";
             }
-            playerName = -1;
+            focusedPlayerInput = -1;
             players = new Player[players_tag.Length];
             gamePhase = GamePhase.Initialise;
             shuffle = true;
@@ -547,7 +547,7 @@ namespace Weli
         {
             if (leftButtonOld.Equals(ButtonState.Released) && leftButtonNew.Equals(ButtonState.Pressed))
             {
-                playerName = -1;
+                focusedPlayerInput = -1;
                 if (click_playersScreen_start.Contains(mousePoint))
                 {
                     MediaPlayer.Play(button_sound);
@@ -558,11 +558,11 @@ namespace Weli
                 {
                     if (click_players_input[i].Contains(mousePoint))
                     {
-                        playerName = i;
+                        focusedPlayerInput = i;
                     }
                 }
             }
-            GetKeys(playerName, players.Length);
+            GetKeys(focusedPlayerInput, players.Length);
 
             dealerPosition = -1;
 
@@ -1369,7 +1369,7 @@ namespace Weli
             {
                 _spriteBatch.Draw(players_tag[i], new Vector2((click_players_input[i].X - players_tag[i].Width) / 2, click_players_input[i].Y), Color.White);
                 Color color;
-                if (playerName == i)
+                if (focusedPlayerInput == i)
                 {
                     _spriteBatch.Draw(players_input_focus, new Vector2(click_players_input[i].X, click_players_input[i].Y), Color.White);
                     color = Color.White;
@@ -1577,24 +1577,24 @@ namespace Weli
             }
         }
 
-        private void GetKeys(int player, int players)
+        private void GetKeys(int player, int playerCount)
         {
             var keyboardState = Keyboard.GetState();
             var pressedKeys = keyboardState.GetPressedKeys();
             foreach (var key in pressedKeys)
             {
                 if (!lastPressedKeys.Contains(key))
-                    OnKeyDown(key, player, players);
+                    OnKeyDown(key, player, playerCount);
             }
 
             lastPressedKeys = pressedKeys;
         }
 
-        private void OnKeyDown(Keys key, int player, int players)
+        private void OnKeyDown(Keys key, int player, int playerCount)
         {
             if (key.Equals(Keys.Tab))
             {
-                playerName = ++playerName % players;
+                focusedPlayerInput = ++focusedPlayerInput % playerCount;
             }
             else if (key.Equals(Keys.Enter))
             {

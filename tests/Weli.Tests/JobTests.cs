@@ -82,7 +82,7 @@ namespace Weli.Tests
         {
             g.ToPlayers();
             g.Click("click_players_input", 1);
-            Assert.True(GameDriver.WaitFor(() => g.Get<int>("playerName") == 1));
+            Assert.True(GameDriver.WaitFor(() => g.Get<int>("focusedPlayerInput") == 1));
             foreach (string key in "a n n a minus 7 space x BackSpace b c d e f g".Split(' '))
                 g.Key(key);
             Assert.True(GameDriver.WaitFor(() => g.Get<string[]>("playerNames")[1] == "ANNA-7 BCD"));

@@ -135,7 +135,7 @@ namespace Weli.Tests
         {
             g.ToPlayers();
             g.Click("click_players_input", 0);
-            Assert.True(GameDriver.WaitFor(() => g.Get<int>("playerName") == 0));
+            Assert.True(GameDriver.WaitFor(() => g.Get<int>("focusedPlayerInput") == 0));
             g.Key("q");
             Assert.True(GameDriver.WaitFor(() => g.Get<string[]>("playerNames")[0] == "Q"));
             g.Key("Return");
